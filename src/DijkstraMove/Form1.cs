@@ -214,7 +214,7 @@ namespace DijkstraMove
                         speak_out("Hovering not allowed now; converting to normal field fly");
                         return TRANSIT_TYPE_FLY_FIELD;
                     }
-                case "cityfly-then-hover":
+                case "flycity-then-hover":
                     if (allow_fly_hover) return TRANSIT_TYPE_FLY_CITY_THEN_HOVER;
                     else
                     {
