@@ -1,7 +1,7 @@
 // Stand-in for libopenmetaverse's GridClient and, behind it, the Second Life region (a game's server): one avatar,
 // with a name, in one named region, at a position. The region steps about every 100 ms on a background thread:
-// the avatar walks (or runs) toward its autopilot target, or, flying, moves by its movement controls, and each step
-// raises Objects.TerseObjectUpdate.
+// the avatar walks (or runs) toward its autopilot target, or, flying, moves by its movement controls (speeding up while
+// one is held and gliding to a stop when it is let go), and each step raises Objects.TerseObjectUpdate.
 using System;
 using System.Threading;
 
@@ -66,10 +66,13 @@ namespace OpenMetaverse
     public class AgentManager
     {
         private const float WALK_SPEED = 3, RUN_SPEED = 6, FLY_SPEED = 6;    // metres a second
+        private const float FLY_ACCELERATION = 20;                          // metres a second, a second
+        private const float GLIDE = 0.8f;                                   // the share of its flying speed kept at each step without a control
         private readonly object state = new object();
         private Vector3 position, velocity;
         private Vector3? autopilot;
         private float heading_x = 1, heading_y = 0;
+        private float forward_speed, up_speed;
 
         public AgentManager(string firstName, string lastName, Vector3 position)
         {
@@ -112,6 +115,7 @@ namespace OpenMetaverse
             {
                 position = at;
                 velocity = new Vector3(0, 0, 0);
+                forward_speed = up_speed = 0;
                 autopilot = null;
             }
         }
@@ -133,6 +137,7 @@ namespace OpenMetaverse
             lock (state)
             {
                 float dx = 0, dy = 0, dz = 0;
+                if (autopilot.HasValue || !Movement.Fly) forward_speed = up_speed = 0;
                 if (autopilot.HasValue)
                 {
                     Vector3 target = autopilot.Value;
@@ -151,14 +156,21 @@ namespace OpenMetaverse
                 }
                 else if (Movement.Fly)
                 {
-                    float forward = ((Movement.AtPos ? 1 : 0) - (Movement.AtNeg ? 1 : 0)) * FLY_SPEED * seconds;
-                    dx = heading_x * forward;
-                    dy = heading_y * forward;
-                    dz = ((Movement.UpPos ? 1 : 0) - (Movement.UpNeg ? 1 : 0)) * FLY_SPEED * seconds;
+                    forward_speed = Glide(forward_speed, (Movement.AtPos ? 1 : 0) - (Movement.AtNeg ? 1 : 0), seconds);
+                    up_speed = Glide(up_speed, (Movement.UpPos ? 1 : 0) - (Movement.UpNeg ? 1 : 0), seconds);
+                    dx = heading_x * forward_speed * seconds;
+                    dy = heading_y * forward_speed * seconds;
+                    dz = up_speed * seconds;
                 }
                 position = new Vector3(position.X + dx, position.Y + dy, position.Z + dz);
                 velocity = new Vector3(dx / seconds, dy / seconds, dz / seconds);
             }
+        }
+
+        private static float Glide(float speed, int control, float seconds)
+        {
+            if (control == 0) return speed * GLIDE;
+            return Math.Max(-FLY_SPEED, Math.Min(FLY_SPEED, speed + control * FLY_ACCELERATION * seconds));
         }
     }
 
