@@ -124,7 +124,7 @@ public class JobTests
             p.Send("DIJKSTRAIMREMOTEFORWARD|7|Test Region|not|sent");
             p.Send("DIJKSTRAIMREMOTEFORWARD|-3|Other Region|not|sent");
             p.Send("DIJKSTRAIMREMOTEFORWARD|7|Other Region|hello|there");
-            Assert.EndsWith("hello|there", p.Await("Normal on channel 7: "));
+            Assert.Equal("Normal on channel 7: hello|there", p.Await("Normal on channel 7: "));
             p.Pump(200);
             Assert.DoesNotContain("sent", p.Said);
         }

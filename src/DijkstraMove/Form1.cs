@@ -1467,7 +1467,7 @@ namespace DijkstraMove
             string output = "";
             for (int i = Convert.ToInt32(param_start + 2); i <= sGrp.GetUpperBound(0); i++)
             {
-                if (i > param_start) output = output + "|";
+                if (i > param_start + 2) output = output + "|";
                 output = output + sGrp[i];
             }
             g_instance.Client.Self.Chat(output, target_channel, OpenMetaverse.ChatType.Normal);
