@@ -152,8 +152,8 @@ public class RuleTests
     [Fact]
     public void A_teleport_leg_teleports_and_three_failed_teleports_end_the_move()
     {
-        using (var p = Plugin.Loaded(100, 100, 22, "REGION|Test Region", "VERTEXCOUNT|3", "VERTEX|1|100|100|22", "VERTEX|2|150|100|22", "VERTEX|3|300|100|22",
-                              "EDGE|1|2|teleport", "EDGE|2|3|teleport"))
+        using (var p = Plugin.Loaded(100, 100, 22, "REGION|Test Region", "VERTEXCOUNT|4", "VERTEX|1|100|100|22", "VERTEX|2|150|100|22", "VERTEX|3|300|100|22",
+                              "VERTEX|4|100|106|22", "EDGE|1|2|teleport", "EDGE|2|3|teleport", "EDGE|1|4"))
         {
             p.Send("DIJKSTRAMOVEVERTEX|walk|2");
             p.Await("PASS|DIJKSTRAMOVE|FINISH", 2);
@@ -161,6 +161,11 @@ public class RuleTests
             p.Send("DIJKSTRAMOVEVERTEX|walk|3");
             p.Await("FAIL|DIJKSTRAMOVE|CANNOT_REACH_ENDPOINT", 3);
             Assert.Equal(150, p.Position.X);
+            p.Pump(1000);
+            Assert.Throws<System.TimeoutException>(() => p.Await("CANNOT_REACH_ENDPOINT", 0));
+            p.Send("DIJKSTRAMOVEVERTEX|walk|4");
+            p.Await("PASS|DIJKSTRAMOVE|FINISH", 5);
+            Assert.InRange(Vector3.Distance(p.Position, new Vector3(100, 106, 22)), 0, 2);
         }
     }
 

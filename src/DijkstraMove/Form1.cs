@@ -1974,6 +1974,7 @@ namespace DijkstraMove
                 stop_movement();
 
                 // (TP_status_changed fires off when we TP...)
+                g_instance.Netcom.TeleportStatusChanged -= this.tp_status_changed;      // Watch once, even if an earlier try left us watching.
                 g_instance.Netcom.TeleportStatusChanged += this.tp_status_changed;      // We watch to see if we've arrived, or if we failed, by using this.
                 g_instance.Netcom.Teleport(g_instance.Client.Network.CurrentSim.Name, tp_vector);
             }
@@ -2003,9 +2004,11 @@ namespace DijkstraMove
                     case OpenMetaverse.TeleportStatus.Failed:
                         if (++g_tp_retry_count >= DIJKSTRA_TP_RETRY_COUNT)
                         {
+                            g_tp_retry_count = 0;      // The next move starts its tries from zero.
                             stop_dijkstra_transiting();
                             dijkstra_feedback("FAIL|DIJKSTRAMOVE|CANNOT_REACH_ENDPOINT", g_dijkstra_progress_channel, g_dijkstra_progress_reply_key);
                             g_instance.Netcom.TeleportStatusChanged -= this.tp_status_changed;
+                            return;                    // This move is over: don't start the move timer again.
                         }
                         break;
 
