@@ -38,6 +38,16 @@ public class JobTests
         {
             p.Write("routes.txt", Plugin.Routes);
             p.Ask("DIJKSTRALOAD|routes.txt|x", Plugin.Reply + "PASS|DIJKSTRALOAD|test region");
+            // A reload that fails, on a vertex it can't reach or on a bad line, leaves the region as it was.
+            p.Write("unreachable.txt", "REGION|Test Region", "VERTEXCOUNT|2", "VERTEX|1|100|100|22", "VERTEX|2|106|100|22", "UNIEDGE|2|1");
+            p.Write("bad-edge.txt", Plugin.Routes.Concat(new[] { "EDGE|1|9" }).ToArray());
+            foreach (var (file, vertex) in new[] { ("unreachable.txt", 2), ("bad-edge.txt", 1) })
+            {
+                p.Ask("DIJKSTRALOAD|" + file + "|x", "FAIL|DIJKSTRALOAD|test region");
+                p.Ask("DIJKSTRAMOVEVERTEX|walk|" + vertex, "PASS|DIJKSTRAMOVE|FINISH");
+            }
+            p.Ask("DIJKSTRALOAD|routes.txt|x", "PASS|DIJKSTRALOAD");
+            p.Ask("DIJKSTRASTATUS", "PASS|STATUS|NOT_IN_PROGRESS|1");
         }
     }
 

@@ -668,14 +668,6 @@ namespace DijkstraMove
                                     {
                                         if (debug) speak_out("For file: '" + file + "': Read in vertex count of [" + Convert.ToString(internal_vertex_count) + "]");
 
-                                        // Okay, we should get rid of the old region information, if there was any of this particular name...
-                                        if (set_current_region_dijkstra_info_by_region(our_region))
-                                        {
-                                            // Remove it from the list. Disassociate g_current_region_dijkstra_info from that region!
-                                            g_regions_dijkstra_info.Remove(g_current_region_dijkstra_info);
-                                            make_current_region_dijkstra_info_null();
-                                        }
-
                                         // Each time we successfully reload a region, we allocate a whole new Dijkstra Info Structure.
                                         g_current_region_dijkstra_info = new Dijkstra_Region_Info(our_region, internal_vertex_count);
                                         expect_vertex_count_yet = false;
@@ -880,16 +872,26 @@ namespace DijkstraMove
             // Begin by loading up the file, and pass any failure back out.
             string load_results = load_region_information_file(filename, debug, out region_name);
             string[] load_fields = Regex.Split(load_results, DIJKSTRA_RETURN_DELIMETER);
-            if (load_fields[0] == "FAIL") return load_results;              // pass it back out.
+            if (load_fields[0] == "FAIL") { make_current_region_dijkstra_info_null(); return load_results; }   // pass it back out, and leave no half-built region current.
             string our_region = load_fields[1];                             // But we still need to pass it back in...
 
             // If it's good, let's go back and build the SPF trees:
-            if (!compute_all_spf_trees()) return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + "0" + DIJKSTRA_RETURN_DELIMETER + "There are unreachable vertices after the Dijkstra shortest path first computation. This is usually caused by not having a complete list of edges defined. Check things closely.";
+            if (!compute_all_spf_trees()) { make_current_region_dijkstra_info_null(); return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + "0" + DIJKSTRA_RETURN_DELIMETER + "There are unreachable vertices after the Dijkstra shortest path first computation. This is usually caused by not having a complete list of edges defined. Check things closely."; }
 
             // Null the cost matrix here to save space...
             g_current_region_dijkstra_info.edge_infos = null;
 
-            // Okay, finally we're ready to define this region in our list of known regions. Note that if we recompute with the same name, we'll remove the old one above, so we only have one path back per region, ever.
+            // Okay, we should get rid of the old region information, if there was any of this particular name, now that the new one is good...
+            foreach (Dijkstra_Region_Info this_one in g_regions_dijkstra_info)
+            {
+                if (this_one.region_name == our_region)
+                {
+                    g_regions_dijkstra_info.Remove(this_one);
+                    break;
+                }
+            }
+
+            // Okay, finally we're ready to define this region in our list of known regions. Note that if we recompute with the same name, we've removed the old one just above, so we only have one path back per region, ever.
             g_regions_dijkstra_info.AddFirst(g_current_region_dijkstra_info);
 
             return "PASS" + DIJKSTRA_RETURN_DELIMETER + our_region;
