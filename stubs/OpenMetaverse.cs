@@ -97,7 +97,7 @@ namespace OpenMetaverse
         public InstantMessage IM { get; }
     }
 
-    public enum TeleportStatus { Finished, Failed }
+    public enum TeleportStatus { Start, Progress, Finished, Failed }
 
     public class TeleportEventArgs : EventArgs
     {

@@ -2,6 +2,7 @@
 // UI thread (the thread that made it). Instant messages reach it from the grid through ReceiveInstantMessage.
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using OpenMetaverse;
 
@@ -27,12 +28,22 @@ namespace SLNetworkComm
             ui.Post(delegate { InstantMessageReceived?.Invoke(this, new InstantMessageEventArgs(im)); }, null);
         }
 
-        // Only a point inside the avatar's own region can be reached.
+        // Only a point inside the avatar's own region can be reached. A teleport reports its start and progress at once,
+        // and ends a quarter of a second later.
         public void Teleport(string sim, Vector3 position)
         {
             bool inside = sim == client.Network.CurrentSim.Name && position.X >= 0 && position.X < 256 && position.Y >= 0 && position.Y < 256;
-            if (inside) client.Self.Place(position);
-            var status = inside ? TeleportStatus.Finished : TeleportStatus.Failed;
+            Report(TeleportStatus.Start);
+            Report(TeleportStatus.Progress);
+            Task.Delay(250).ContinueWith(delegate
+            {
+                if (inside) client.Self.Place(position);
+                Report(inside ? TeleportStatus.Finished : TeleportStatus.Failed);
+            });
+        }
+
+        private void Report(TeleportStatus status)
+        {
             ui.Post(delegate { TeleportStatusChanged?.Invoke(this, new TeleportEventArgs(status)); }, null);
         }
     }

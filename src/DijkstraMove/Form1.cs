@@ -2019,6 +2019,10 @@ namespace DijkstraMove
                         g_dijkstra_move_line++;     // No problem, keep moving.
                         g_instance.Netcom.TeleportStatusChanged -= this.tp_status_changed;      // We are detected as having arrived, stop watching.
                         break;
+
+                    case OpenMetaverse.TeleportStatus.Start:
+                    case OpenMetaverse.TeleportStatus.Progress:
+                        return;                    // Still on its way: wait for it to finish or fail before moving on.
                 }
                 next_move_timer.Start();        // Process any further movement!!
                 next_move_timer.Enabled = true;
