@@ -369,6 +369,7 @@ namespace DijkstraMove
             next_move_timer.Stop();
             edge_transit_timer.Enabled = false;
             edge_transit_timer.Stop();
+            g_instance.Netcom.TeleportStatusChanged -= this.tp_status_changed;      // A teleport still on its way must not restart the move.
         }
 
         private string get_md5()
