@@ -1464,8 +1464,8 @@ namespace DijkstraMove
         private void process_dijkstra_im_remote_forward(int our_channel, OpenMetaverse.UUID client_reply_key, ref string[] sGrp, byte param_start)
         {
             int target_channel = Convert.ToInt32(sGrp[param_start]);
-            if (target_channel < 0 || g_instance.Client.Network.CurrentSim.Name.ToLower() == sGrp[param_start + 1].ToLower())
-                return;    // Don't let this go off to the debug channel... don't allow it as an avenue for simleak
+            if (target_channel < 0 || target_channel == Int32.MaxValue || g_instance.Client.Network.CurrentSim.Name.ToLower() == sGrp[param_start + 1].ToLower())
+                return;    // Don't let this go off to the debug channel (2147483647)... don't allow it as an avenue for simleak
 
             string output = "";
             for (int i = Convert.ToInt32(param_start + 2); i <= sGrp.GetUpperBound(0); i++)
