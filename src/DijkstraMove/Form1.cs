@@ -1864,7 +1864,7 @@ namespace DijkstraMove
                         g_current_dest_position2d.Y = g_current_dest_position3d.Y;
                         g_current_start_position3d = g_instance.Client.Self.SimPosition;
                         g_current_start_position2d.X = g_current_start_position3d.X;
-                        g_current_start_position2d.Y = g_current_start_position3d.X;
+                        g_current_start_position2d.Y = g_current_start_position3d.Y;
                         g_current_leg_distance = Vector3.Distance(g_current_start_position3d, g_current_dest_position3d);
                         g_starting_vertical_flight_distance = g_current_dest_position3d.Z - g_current_start_position3d.Z;
 
