@@ -23,11 +23,16 @@ public class JobTests
     {
         using (var p = new Plugin())
         {
-            p.Write("ada.lovelace.routes.txt", Plugin.Routes);
+            p.Write("ada.lovelace.routes.txt", Plugin.Routes.Select(line => line.Replace("Test Region", "Gull Island")).ToArray());
             p.Write("someone.else.routes.txt", Plugin.Routes);
             p.Ask("DIJKSTRASTATUS", "PASS|STATUS|NOT_IN_PROGRESS|0");
-            p.Pump(10500);
-            p.Ask("DIJKSTRASTATUS", "PASS|STATUS|NOT_IN_PROGRESS|1");
+            // A move that runs while they load goes on to its end.
+            p.Write("routes.txt", Plugin.Routes);
+            p.Ask("DIJKSTRALOAD|routes.txt|x", "PASS|DIJKSTRALOAD");
+            p.Pump(8000);
+            p.Send("DIJKSTRAMOVEVERTEX|walk|3");
+            p.Await("PASS|DIJKSTRAMOVE|FINISH", 6);
+            p.Ask("DIJKSTRASTATUS", "PASS|STATUS|NOT_IN_PROGRESS|2");
         }
     }
 

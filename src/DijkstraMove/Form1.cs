@@ -1026,6 +1026,7 @@ namespace DijkstraMove
 
         private void do_loadall_work(bool from_user_command, bool debug)
         {
+            bool move_in_progress = this.g_command_in_progress;     // The load at start may come while a move runs; the move goes on after it.
             this.g_command_in_progress = true;
 
             string good_result = "";
@@ -1060,12 +1061,12 @@ namespace DijkstraMove
             {
                 if (from_user_command) dijkstra_feedback("FAIL|DIJKSTRALOADALL|System failure: " + e.Message, g_dijkstra_progress_channel, g_dijkstra_progress_reply_key);
                 else speak_out("Failure on Dijkstra LoadAll: " + e.Message);
-                this.g_command_in_progress = false;
+                this.g_command_in_progress = move_in_progress;
                 return;
             }
             if (from_user_command)
                 dijkstra_feedback("PASS|DIJKSTRALOADALL|" + good_result + "|" + bad_result, g_dijkstra_progress_channel, g_dijkstra_progress_reply_key);
-            this.g_command_in_progress = false;
+            this.g_command_in_progress = move_in_progress;
         }
 
         private void process_dijkstra_stop_move(int our_channel, OpenMetaverse.UUID client_reply_key, ref string[] sGrp, byte param_start)
