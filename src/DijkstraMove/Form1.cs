@@ -643,7 +643,7 @@ namespace DijkstraMove
                             {
                                 if (first_field != "REGION")
                                 {
-                                    return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "REGION|region-name must be first line";
+                                    return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "REGION|region-name must be first line";
                                 }
                                 else
                                 {
@@ -658,13 +658,13 @@ namespace DijkstraMove
                             {
                                 if (first_field != "VERTEXCOUNT")
                                 {
-                                    return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "VERTEXCOUNT|# must be second line.";
+                                    return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "VERTEXCOUNT|# must be second line.";
                                 }
                                 else
                                 {
                                     internal_vertex_count = Convert.ToByte(field[1]); // internal_vertex_count is byte, so it's already limited to 255.
                                     if (internal_vertex_count < 2 || internal_vertex_count > 254)
-                                        return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "VERTEXCOUNT must be greater than 1 and less than 255.";
+                                        return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "VERTEXCOUNT must be greater than 1 and less than 255.";
                                     else
                                     {
                                         if (debug) speak_out("For file: '" + file + "': Read in vertex count of [" + Convert.ToString(internal_vertex_count) + "]");
@@ -682,13 +682,13 @@ namespace DijkstraMove
                             {
                                 if (first_field != "VERTEX")
                                 {
-                                    return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "Insufficient VERTEX lines to match VERTEXCOUNT.";
+                                    return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "Insufficient VERTEX lines to match VERTEXCOUNT.";
                                 }
                                 else
                                 {
                                     vertex_num = Convert.ToByte(field[1]);
                                     if (vertex_num < 1 || vertex_num > internal_vertex_count)
-                                        return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "Bad VERTEX number of " + field[1] + ".";
+                                        return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "Bad VERTEX number of " + field[1] + ".";
                                     else
                                     {
                                         g_current_region_dijkstra_info.vertices[vertex_num].X = Convert.ToSingle(field[2]);
@@ -723,7 +723,7 @@ namespace DijkstraMove
                                         if (bounding_v1.Y > bounding_v2.Y) { swap_v = bounding_v1.Y; bounding_v1.Y = bounding_v2.Y; bounding_v2.Y = swap_v; }
                                         if (bounding_v1.Z > bounding_v2.Z) { swap_v = bounding_v1.Z; bounding_v1.Z = bounding_v2.Z; bounding_v2.Z = swap_v; }
                                         if (bounding_v1.X < 0 || bounding_v1.Y < 0 || bounding_v1.Z < 0 || bounding_v1 == bounding_v2)
-                                            return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "BOUNDING_BOX X/Y/Zs must be >= 0 and the two locations cannot specify the same point in space";
+                                            return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "BOUNDING_BOX X/Y/Zs must be >= 0 and the two locations cannot specify the same point in space";
 
                                         bounding_area = (bounding_v2.X - bounding_v1.X) * (bounding_v2.Y - bounding_v1.Y) * (bounding_v2.Z - bounding_v1.Z);
                                         if (debug) speak_out("For file: '" + file + "': Read in bounding box of <" + Convert.ToString(bounding_v1.X) + ", " + Convert.ToString(bounding_v1.Y) + ", " + Convert.ToString(bounding_v1.Z) +
@@ -741,7 +741,7 @@ namespace DijkstraMove
                                         bounding_type = BOUNDING_AREA_CYLINDER;
                                         // Just Error-Check and Clean up our info, so we don't worry about vector magnitudes later, which takes extra processor time.
                                         if (bounding_v1.X < 0 || bounding_v1.Y < 0 || bounding_v1.Z < 0 || bounding_v2.X <= 0 || bounding_v1.Z == bounding_v2.Z || bounding_v2.Z <= 0)
-                                            return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "BOUNDING_CYLINDER params must be >= 0, final two must be > 0, and bottomZ != topZ";
+                                            return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "BOUNDING_CYLINDER params must be >= 0, final two must be > 0, and bottomZ != topZ";
                                         bounding_area = (3.1415926535897932384626433 * bounding_v2.X * bounding_v2.X) * (bounding_v2.Z - bounding_v1.Z); // I *memorized* this number? :-o
                                         if (debug) speak_out("For file: '" + file + "': Read in bounding cylinder of <" + Convert.ToString(bounding_v1.X) + ", " + Convert.ToString(bounding_v1.Y) + ", " + Convert.ToString(bounding_v1.Z) +
                                                                                                 ">, <" + Convert.ToString(bounding_v2.X) + ", " + Convert.ToString(bounding_v2.Y) + ", " + Convert.ToString(bounding_v2.Z) +
@@ -765,7 +765,7 @@ namespace DijkstraMove
 
                                         bounding_type = BOUNDING_AREA_TRIANGLE;
                                         if (bounding_v1.X < 0 || bounding_v1.Y < 0 || bounding_v1.Z < 0 || bounding_v2.X < 0 || bounding_v2.Y < 0 || bounding_v2.Z < 0 || bounding_v3.X < 0 || bounding_v3.Y < 0 || bounding_v1.Z == bounding_v2.Z)
-                                            return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "All BOUNDING_TRIANGLE parameters must be >= 0, and there must be some height to the triangle.";
+                                            return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "All BOUNDING_TRIANGLE parameters must be >= 0, and there must be some height to the triangle.";
 
                                         // Compute the triangle's base area from its three side lengths (Heron's formula).
                                         Vector3 ltv1 = new Vector3(bounding_v1.X, bounding_v1.Y, 0);
@@ -803,16 +803,16 @@ namespace DijkstraMove
                                     if (field.Length > 3)
                                     {
                                         if ((transit_type = transit_type_string_to_enumeration(field[3], false)) == TRANSIT_TYPE_NONE)
-                                            return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "Transit type must be walk, run, flyfield, flycity, or teleport.";
+                                            return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "Transit type must be walk, run, flyfield, flycity, or teleport.";
                                     }
                                     start_vertex = Convert.ToByte(field[1]);
                                     if (start_vertex < 1 || start_vertex > internal_vertex_count)
-                                        return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "Bad " + first_field + " vertex number of " + field[1] + ".";
+                                        return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "Bad " + first_field + " vertex number of " + field[1] + ".";
                                     target_vertex = Convert.ToByte(field[2]);
                                     if (target_vertex < 1 || target_vertex > internal_vertex_count)
-                                        return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "Bad " + first_field + " vertex number of " + field[2] + ".";
+                                        return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "Bad " + first_field + " vertex number of " + field[2] + ".";
                                     if (start_vertex == target_vertex)
-                                        return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "The two vertices cannot be the same with a " + first_field + " command.";
+                                        return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "The two vertices cannot be the same with a " + first_field + " command.";
 
                                     // Note that a repeated path is not rejected -- the last one wins, in this direction and (if bidirectional) in the other.
                                     // Note also that "bidirectional" means path from start to target is the same as target to start, and it's to "define_edge" through both directions.
@@ -823,21 +823,21 @@ namespace DijkstraMove
                                             "] Distance = " + Convert.ToString(g_current_region_dijkstra_info.edge_infos[start_vertex, target_vertex].cost) +
                                             " Transit = " + transit_type_enumeration_to_string(g_current_region_dijkstra_info.edge_infos[start_vertex, target_vertex].transit_type));
                                 }
-                                else return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "Expecting EDGE, UNIEDGE or BOUNDING_ commands in file at this point";
+                                else return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "Expecting EDGE, UNIEDGE or BOUNDING_ commands in file at this point";
                             }
                         }
                     }
                 }
 
                 // OKAY, first of all, if we didn't successfully read everything in, tell somebody.
-                if (expect_region_yet) return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "File ended before even seeing the REGION line.";
-                if (expect_vertex_count_yet) return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "File ended before even seeing the VERTEXCOUNT line.";
-                if (expect_vertices_yet) return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "File ended before seeing all the VERTEX entries we need.";
-                if (got_edges < 1) return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "Need to have at least one EDGE or UNIEDGE.";
+                if (expect_region_yet) return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "File ended before even seeing the REGION line.";
+                if (expect_vertex_count_yet) return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "File ended before even seeing the VERTEXCOUNT line.";
+                if (expect_vertices_yet) return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "File ended before seeing all the VERTEX entries we need.";
+                if (got_edges < 1) return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "Need to have at least one EDGE or UNIEDGE.";
             }
             catch (Exception e)
             {
-                return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "File usage fail: " + e.Message;
+                return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "File usage fail: " + e.Message;
             }
 
             // Finish allocating the bounding areas, and assign a bounding area to each vertex.
@@ -861,7 +861,7 @@ namespace DijkstraMove
                 }
                 if (!found_one)
                 {
-                    return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + "RETCODE" + "There is no vertex in bounding area #" + Convert.ToString(this_bounding_area_count + 1);
+                    return "FAIL" + DIJKSTRA_RETURN_DELIMETER + our_region + DIJKSTRA_RETURN_DELIMETER + Convert.ToString(line_num) + DIJKSTRA_RETURN_DELIMETER + "There is no vertex in bounding area #" + Convert.ToString(this_bounding_area_count + 1);
                 }
             }
             return "PASS" + DIJKSTRA_RETURN_DELIMETER + our_region;
