@@ -156,7 +156,7 @@ namespace DijkstraMove
             g_temp_v3 = new Vector3(0, 0, 0);    
             g_temp_v2 = new Vector2(0, 0);   
             g_dijkstra_move_line = VERTEX_NONE;                 // Just spin up a new movement of the next "to be moved to" vertex.
-            g_tp_retry_count = NEXTHOP_NONE;                    // Clear tp retry counter to zero since no search has happened yet.
+            g_tp_retry_count = 0;                              // Clear tp retry counter to zero since no search has happened yet.
             g_is_flying = g_is_flight_tracking = g_is_ground_tracking = g_command_in_progress = false;    // Initialize state variables
             InitializeComponent();
         }
@@ -399,7 +399,7 @@ namespace DijkstraMove
         {
             for (int i = VERTEX_NONE + 1; i < vertex_count; i++)
             {
-                if ((in_q)[i]) return true;
+                if (in_q[i]) return true;
             }
             return false;
         }
@@ -411,7 +411,7 @@ namespace DijkstraMove
             byte retvert = VERTEX_NONE;       // 0 means none found.
             for (int i = VERTEX_NONE + 1; i < vertex_count; i++)
             {
-                if (distances[i] < DIJKSTRA_INFINITY && (in_q)[i] && (distances[i] < dist))
+                if (distances[i] < DIJKSTRA_INFINITY && in_q[i] && (distances[i] < dist))
                 {
                     retvert = Convert.ToByte(i);
                     dist = distances[i];
@@ -435,7 +435,7 @@ namespace DijkstraMove
             while (q_not_empty(ref in_q, g_current_region_dijkstra_info.vertex_count))
             {
                 byte current_node = closest_valid_vertex(ref distances, ref in_q, g_current_region_dijkstra_info.vertex_count);
-                if (current_node == 0) return false; // Couldn't find a valid, closest node to our current node. There's a hole in the cost graph.
+                if (current_node == VERTEX_NONE) return false; // Couldn't find a valid, closest node to our current node. There's a hole in the cost graph.
                 in_q[current_node] = false;
                 for (int i = VERTEX_NONE + 1; i < g_current_region_dijkstra_info.vertex_count; i++)
                 {
@@ -736,7 +736,7 @@ namespace DijkstraMove
                                         bounding_v1.Y = Convert.ToSingle(field[2]);     // The y of the center
                                         bounding_v1.Z = Convert.ToSingle(field[3]);     // The bottom center of the region (in z).
                                         bounding_v2.Z = Convert.ToSingle(field[4]);     // The top center of the region (in z).
-                                        bounding_v2.X = Convert.ToSingle(Convert.ToSingle(field[5]) / 2); // This number is converted to a RADIUS.
+                                        bounding_v2.X = Convert.ToSingle(field[5]) / 2; // This number is converted to a RADIUS.
                                         bounding_v2.Y = 0;       // Not used.
                                         bounding_type = BOUNDING_AREA_CYLINDER;
                                         // Just Error-Check and Clean up our info, so we don't worry about vector magnitudes later, which takes extra processor time.
@@ -1411,7 +1411,6 @@ namespace DijkstraMove
                 dijkstra_feedback(aok, g_dijkstra_progress_channel, g_dijkstra_progress_reply_key);
                 return;
             }
-            Vector3 zero_vector = new Vector3(0, 0, 0);
             Vector3 finish_position = new Vector3(Convert.ToSingle(sGrp[param_start + 1].Trim()), Convert.ToSingle(sGrp[param_start + 2].Trim()), Convert.ToSingle(sGrp[param_start + 3].Trim()));
             byte start_transit = transit_type_string_to_enumeration(sGrp[param_start], false);
             if (validate_move_params(our_channel, client_reply_key, false, VERTEX_NONE, true, start_transit, false, VERTEX_NONE, false, TRANSIT_TYPE_NONE, true, finish_position))
@@ -1431,7 +1430,7 @@ namespace DijkstraMove
                     dijkstra_feedback("FAIL|DIJKSTRAMOVE|NO_GOOD_FINISH_VERTEX", g_dijkstra_progress_channel, g_dijkstra_progress_reply_key);
                     return;
                 }
-                setup_transit(hover, always_run, final_turn, final_turn_vector, start_vertex, start_transit, finish_vertex, TRANSIT_TYPE_NONE, zero_vector);
+                setup_transit(hover, always_run, final_turn, final_turn_vector, start_vertex, start_transit, finish_vertex, TRANSIT_TYPE_NONE, g_zero_vector);
             }
         }
 
@@ -1469,7 +1468,7 @@ namespace DijkstraMove
                 return;    // Don't let this go off to the debug channel (2147483647)... don't allow it as an avenue for simleak
 
             string output = "";
-            for (int i = Convert.ToInt32(param_start + 2); i <= sGrp.GetUpperBound(0); i++)
+            for (int i = param_start + 2; i <= sGrp.GetUpperBound(0); i++)
             {
                 if (i > param_start + 2) output = output + "|";
                 output = output + sGrp[i];
