@@ -626,14 +626,14 @@ namespace DijkstraMove
                 byte transit_type;
                 string[] lines = System.IO.File.ReadAllLines(file);
 
-                foreach (string line2 in lines)
+                foreach (string file_line in lines)
                 {
                     line_num++;
 
-                    int found_at = line2.IndexOf(">>>");
-                    if (found_at < 0) line = line2; else line = line2.Substring(found_at + 3);
+                    int found_at = file_line.IndexOf(">>>");
+                    if (found_at < 0) line = file_line; else line = file_line.Substring(found_at + 3);
 
-                    if (line2.Length > 0)
+                    if (file_line.Length > 0)
                     {
                         string[] field = line.Split('|');
                         first_field = field[0].ToUpper();
@@ -901,25 +901,25 @@ namespace DijkstraMove
         private byte get_closest_vertex(Vector3 our_position)
         {
             byte our_vertex = VERTEX_NONE;
-            double our_vertex_distance_squared = DIJKSTRA_INFINITY;
-            double this_vertex_distance_squared;
+            double our_vertex_distance = DIJKSTRA_INFINITY;
+            double this_vertex_distance;
             Vector3 this_location;
 
             // Find out what bounding area contains our "position" (use the overlay, that was done at "load" time)
             int our_bounding_area = best_bounding_area_for_position(our_position);
             // Now find the vertex that's closest to our_position.
-            for (byte vertices = VERTEX_NONE + 1; vertices < g_current_region_dijkstra_info.vertex_count; vertices++)
+            for (byte this_vertex = VERTEX_NONE + 1; this_vertex < g_current_region_dijkstra_info.vertex_count; this_vertex++)
             {
                   // Is this an acceptable vertex to start checking?
-                  if (our_bounding_area == g_current_region_dijkstra_info.vertex_to_bounding_area_map[vertices])
+                  if (our_bounding_area == g_current_region_dijkstra_info.vertex_to_bounding_area_map[this_vertex])
                   {
-                      this_location = g_current_region_dijkstra_info.vertices[vertices];
+                      this_location = g_current_region_dijkstra_info.vertices[this_vertex];
 
-                      this_vertex_distance_squared = Vector3.Distance(this_location, our_position);
-                      if (this_vertex_distance_squared < our_vertex_distance_squared)
+                      this_vertex_distance = Vector3.Distance(this_location, our_position);
+                      if (this_vertex_distance < our_vertex_distance)
                       {
-                          our_vertex = vertices;
-                          our_vertex_distance_squared = this_vertex_distance_squared;
+                          our_vertex = this_vertex;
+                          our_vertex_distance = this_vertex_distance;
                       }
                   }
             }
@@ -1490,10 +1490,10 @@ namespace DijkstraMove
             // Try to parse out an IM version of a command: 
             char[] charParam = { '|' };
             string[] sGrp = e.IM.Message.Split(charParam);          // receivedpw|int_param(here|outbound)|csv_of_command_and_parms
-            string sW = sGrp[0].Trim();                             // Command starts with signature string?   ...First parse, to find out who we are, and see if this is "our IM dialog"
-            if (sW != DIJKSTRA_CMDID) return;                       // Doesn't appear to be for us, but maybe someone else can handle it...
-            string sQ = sGrp[1].Trim();
-            if (sQ != get_md5())                                    // That matched, but does the digest of our config file setting?
+            string signature = sGrp[0].Trim();                      // Command starts with signature string?   ...First parse, to find out who we are, and see if this is "our IM dialog"
+            if (signature != DIJKSTRA_CMDID) return;                // Doesn't appear to be for us, but maybe someone else can handle it...
+            string digest = sGrp[1].Trim();
+            if (digest != get_md5())                                // That matched, but does the digest of our config file setting?
             {
                 return;                                             // Wasn't for us...
             }
